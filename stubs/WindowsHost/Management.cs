@@ -73,9 +73,7 @@ namespace System.Management
         {
             string[] service = HostState.ReadService(serviceName) ?? throw new ManagementException("Not found");
             HostState.WriteService(serviceName, (string)inParameters["StartMode"], service[1]);
-            ManagementBaseObject result = new ManagementBaseObject();
-            result["ReturnValue"] = 0u;
-            return result;
+            return new ManagementBaseObject();
         }
 
         // MSiSCSIInitiator_MethodClass.RefreshTargetList needs no effect here.

@@ -7,12 +7,21 @@ namespace DelayiSCSIandHyperV.Tests
     {
         private const string Target = "TargetName=iqn.2026-01.lan.nas:vmstore";
 
+        // Host state of a case: the two services (null: not installed), one iSCSI target and the given sessions.
+        private static ProgramRun Host(string msiscsi, string vmms, string sessions = Target)
+        {
+            ProgramRun run = new ProgramRun();
+            if (msiscsi != null) run.Write("services/msiscsi", msiscsi);
+            run.Write("services/vmms", vmms);
+            run.Write("wmi/MSiSCSIInitiator_TargetClass", Target);
+            run.Write("wmi/MSiSCSIInitiator_SessionClass", sessions);
+            return run;
+        }
+
         [Fact]
         public void SetupMakesTheServicesManualRegistersTheBootTaskAndCopiesItself()
         {
-            using ProgramRun run = new ProgramRun();
-            run.Write("services/msiscsi", "Automatic Stopped");
-            run.Write("services/vmms", "Automatic Stopped");
+            using ProgramRun run = Host("Automatic Stopped", "Automatic Stopped");
 
             run.Start("DelayiSCSIandHyperV(Setup).exe", "300.1.1.1\n127.0.0.1\n\n");
 
@@ -34,11 +43,7 @@ namespace DelayiSCSIandHyperV.Tests
         [Fact]
         public void RunStartsTheiSCSIServiceThenHyperV()
         {
-            using ProgramRun run = new ProgramRun();
-            run.Write("services/msiscsi", "Manual Stopped");
-            run.Write("services/vmms", "Manual Stopped");
-            run.Write("wmi/MSiSCSIInitiator_TargetClass", Target);
-            run.Write("wmi/MSiSCSIInitiator_SessionClass", Target);
+            using ProgramRun run = Host("Manual Stopped", "Manual Stopped");
 
             run.Start("DelayiSCSIandHyperV(127.0.0.1).exe");
 
@@ -52,11 +57,7 @@ namespace DelayiSCSIandHyperV.Tests
         [Fact]
         public void RunWaitsForAnActiveSessionOfATargetBeforeStartingHyperV()
         {
-            using ProgramRun run = new ProgramRun();
-            run.Write("services/msiscsi", "Manual Stopped");
-            run.Write("services/vmms", "Manual Stopped");
-            run.Write("wmi/MSiSCSIInitiator_TargetClass", Target);
-            run.Write("wmi/MSiSCSIInitiator_SessionClass", "TargetName=iqn.2026-01.lan.nas:backup");
+            using ProgramRun run = Host("Manual Stopped", "Manual Stopped", "TargetName=iqn.2026-01.lan.nas:backup");
             int checks = 0;
             string vmmsWhileWaiting = null;
 
@@ -81,11 +82,7 @@ namespace DelayiSCSIandHyperV.Tests
         [InlineData("DelayiSCSIandHyperV(300.1.1.1).exe", "No valid IP address found!")]
         public void ANameWithoutAnInstructionOrAValidIpSaysHowToNameTheFile(string exeName, string message)
         {
-            using ProgramRun run = new ProgramRun();
-            run.Write("services/msiscsi", "Manual Stopped");
-            run.Write("services/vmms", "Manual Stopped");
-            run.Write("wmi/MSiSCSIInitiator_TargetClass", Target);
-            run.Write("wmi/MSiSCSIInitiator_SessionClass", Target);
+            using ProgramRun run = Host("Manual Stopped", "Manual Stopped");
 
             run.Start(exeName);
 
@@ -99,8 +96,7 @@ namespace DelayiSCSIandHyperV.Tests
         [Fact]
         public void SetupStopsWhenTheiSCSIServiceIsNotInstalled()
         {
-            using ProgramRun run = new ProgramRun();
-            run.Write("services/vmms", "Automatic Stopped");
+            using ProgramRun run = Host(null, "Automatic Stopped");
 
             run.Start("DelayiSCSIandHyperV(Setup).exe", "127.0.0.1\n\n");
 
@@ -114,11 +110,7 @@ namespace DelayiSCSIandHyperV.Tests
         [InlineData("Manual Stopped", "", "Something went wrong while checking for iSCSI targets!")]
         public void RunStopsBeforeHyperVWhenTheiSCSIServiceOrItsSessionsAreWrong(string msiscsi, string sessions, string message)
         {
-            using ProgramRun run = new ProgramRun();
-            run.Write("services/msiscsi", msiscsi);
-            run.Write("services/vmms", "Manual Stopped");
-            run.Write("wmi/MSiSCSIInitiator_TargetClass", Target);
-            run.Write("wmi/MSiSCSIInitiator_SessionClass", sessions);
+            using ProgramRun run = Host(msiscsi, "Manual Stopped", sessions);
 
             run.Start("DelayiSCSIandHyperV(127.0.0.1).exe");
 
