@@ -87,8 +87,9 @@ namespace Microsoft.Win32.TaskScheduler
             lines.Add("UserId=" + definition.Principal.UserId);
             lines.Add("LogonType=" + definition.Principal.LogonType);
             lines.Add("AllowDemandStart=" + definition.Settings.AllowDemandStart);
-            Directory.CreateDirectory(Path.GetDirectoryName(TaskService.FilePath(path)));
-            File.WriteAllLines(TaskService.FilePath(path), lines);
+            string file = TaskService.FilePath(path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllLines(file, lines);
             return new Task(path);
         }
     }
